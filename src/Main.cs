@@ -69,6 +69,8 @@ public class Main : MonoBehaviour
     public TMP_Text TextEtebar;
     public TMP_Dropdown dropdownx;
 	public bool IS_ANDROID = false;
+    public string server = "http://203.0.113.10:5000";
+    public string creditPortal = "https://www.credit-portal.example";
     private float firstrun;
 
     private Stream xstream;
@@ -178,7 +180,7 @@ public class Main : MonoBehaviour
         if (mask == "centralIconMask") { HMask.index = 1; }
         HMask.UpdateUI();
 
-
+        Randomize.isOn = PlayerPrefs.GetInt("Randomize", Randomize.isOn ? 1 : 0) == 1;
         Randomize.UpdateUI();
 
         StartCoroutine(CheckEtebar());
@@ -288,13 +290,13 @@ public class Main : MonoBehaviour
                 encJpg = DeCompress(t).EncodeToJPG();
                 base64encJpg = System.Convert.ToBase64String(encJpg);
 
-                StartCoroutine(Post("http://203.0.113.10:5000/process","{\"engine\":\""+ Engx +"\""+ ",\"invoice\":\""+ ke + "\"" + ",\"data\":\"" + prompt.text + "\"" + ",\"neg\":\"" + negativePrompt.text + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + base64encJpg + "\"" + ",\"img2imgStrength\":\"" + $"{img2imgstrength}" + "\"" + ",\"mask\":\"" + mask + "\"}"));
+                StartCoroutine(Post(server + "/process","{\"engine\":\""+ Engx +"\""+ ",\"invoice\":\""+ ke + "\"" + ",\"data\":\"" + prompt.text + "\"" + ",\"neg\":\"" + negativePrompt.text + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + base64encJpg + "\"" + ",\"img2imgStrength\":\"" + $"{img2imgstrength}" + "\"" + ",\"mask\":\"" + mask + "\"}"));
             }
             else {
              
 
 
-                StartCoroutine(Post("http://203.0.113.10:5000/process", "{\"engine\":\"" + Engx + "\"" + ",\"invoice\":\"" + ke + "\"" + ",\"data\":\"" + prompt.text + "\"" + ",\"neg\":\"" + negativePrompt.text + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + "" + "\"" + ",\"img2imgStrength\":\"" + "" + "\"" + ",\"mask\":\"" + "\"}"));
+                StartCoroutine(Post(server + "/process", "{\"engine\":\"" + Engx + "\"" + ",\"invoice\":\"" + ke + "\"" + ",\"data\":\"" + prompt.text + "\"" + ",\"neg\":\"" + negativePrompt.text + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + "" + "\"" + ",\"img2imgStrength\":\"" + "" + "\"" + ",\"mask\":\"" + "\"}"));
             }
             StartCoroutine(Timer());
         }
@@ -399,7 +401,7 @@ public class Main : MonoBehaviour
     }
     IEnumerator CheckEtebar()
     {
-        WWW www = new WWW("https://www.credit-portal.example/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=A");
+        WWW www = new WWW(creditPortal + "/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=A");
         yield return www;
         if (www.error != null)
         {
@@ -434,7 +436,7 @@ public class Main : MonoBehaviour
     IEnumerator CheckEtebarGenerate()
     {
         generate.interactable = false;
-        WWW www = new WWW("https://www.credit-portal.example/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=A");
+        WWW www = new WWW(creditPortal + "/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=A");
         yield return www;
         if (www.error != null)
         {
@@ -475,7 +477,7 @@ public class Main : MonoBehaviour
     IEnumerator redcount()
     {
         generate.interactable = false;
-        WWW www = new WWW("https://www.credit-portal.example/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=A");
+        WWW www = new WWW(creditPortal + "/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=A");
         yield return www;
         if (www.error != null)
         {
@@ -505,7 +507,7 @@ public class Main : MonoBehaviour
     IEnumerator Redcounter()
     {
 
-        WWW www = new WWW("https://www.credit-portal.example/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=D");
+        WWW www = new WWW(creditPortal + "/1?phone=" + phone.text + "&moaref=" + pass.text + "&order=0&type=D");
         yield return www;
     }
 
@@ -713,7 +715,7 @@ public class Main : MonoBehaviour
                 if (!IS_ANDROID)
                 {
 
-                    string url = "https://translate.google.com/?sl=en&tl=en&op=translate";
+                    string url = "https://translate.google.com/?sl=fa&tl=en&op=translate";
 
                     Application.OpenURL(url);
                 }
