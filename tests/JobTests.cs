@@ -165,7 +165,7 @@ public class JobTests
     [Fact]
     public void OpenLocationInExplorer()
     {
-        var start = new ProcessStartInfo("dotnet", new[] { "App.dll", "creditPortal=" + Url })
+        var start = new ProcessStartInfo("dotnet", new[] { "App.dll", "server=" + Url, "creditPortal=" + Url })
             { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = AppContext.BaseDirectory };
         start.Environment["PATH"] = Path.GetFullPath("../../../../stubs", AppContext.BaseDirectory) + ":" + start.Environment["PATH"];
         using var app = Process.Start(start);
