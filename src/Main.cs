@@ -282,21 +282,23 @@ public class Main : MonoBehaviour
         action = false;
         if (prompt.text != null && prompt.text != "")
         {
+            string data = prompt.text.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            string neg = negativePrompt.text.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
             if (initImage != null)
             {
-                Texture2D t = initImage;
+                Texture2D t = DeCompress(initImage);
                 AiKodex.TextureScale.Bilinear(t, DimX, DimY);
                 encJpg = DeCompress(t).EncodeToJPG();
                 base64encJpg = System.Convert.ToBase64String(encJpg);
 
-                StartCoroutine(Post(server + "/process","{\"engine\":\""+ Engx +"\""+ ",\"invoice\":\""+ ke + "\"" + ",\"data\":\"" + prompt.text + "\"" + ",\"neg\":\"" + negativePrompt.text + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + base64encJpg + "\"" + ",\"img2imgStrength\":\"" + $"{img2imgstrength}" + "\"" + ",\"mask\":\"" + mask + "\"}"));
+                StartCoroutine(Post(server + "/process","{\"engine\":\""+ Engx +"\""+ ",\"invoice\":\""+ ke + "\"" + ",\"data\":\"" + data + "\"" + ",\"neg\":\"" + neg + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + base64encJpg + "\"" + ",\"img2imgStrength\":\"" + $"{img2imgstrength}" + "\"" + ",\"mask\":\"" + mask + "\"}"));
             }
             else {
              
 
 
-                StartCoroutine(Post(server + "/process", "{\"engine\":\"" + Engx + "\"" + ",\"invoice\":\"" + ke + "\"" + ",\"data\":\"" + prompt.text + "\"" + ",\"neg\":\"" + negativePrompt.text + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + "" + "\"" + ",\"img2imgStrength\":\"" + "" + "\"" + ",\"mask\":\"" + "\"}"));
+                StartCoroutine(Post(server + "/process", "{\"engine\":\"" + Engx + "\"" + ",\"invoice\":\"" + ke + "\"" + ",\"data\":\"" + data + "\"" + ",\"neg\":\"" + neg + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + "" + "\"" + ",\"img2imgStrength\":\"" + "" + "\"" + ",\"mask\":\"" + "\"}"));
             }
             StartCoroutine(Timer());
         }
@@ -348,8 +350,8 @@ public class Main : MonoBehaviour
 
         if (files != null && files.Count > 0 && files[0].HasData)
         {
-            LoadSkybox(files[0].OpenStream());
             xstream = files[0].OpenStream();
+            LoadSkybox(xstream);
         }
     }
 
@@ -590,6 +592,7 @@ public class Main : MonoBehaviour
                 outputRenderTexture = new RenderTexture(512, 512, 16, RenderTextureFormat.ARGB32);
                 outputRenderTexture.Create();
                 outputTexture = new Texture2D(outputRenderTexture.width, outputRenderTexture.height);
+                outputRenderTexture.Release();
                 outputTexture.LoadImage(imageBytes);
 
                 outputTexture.Apply();
@@ -611,6 +614,7 @@ public class Main : MonoBehaviour
 
             }
         }
+        request.Dispose();
 
     }
 

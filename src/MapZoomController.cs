@@ -51,9 +51,10 @@ public class MapZoomController : MonoBehaviour, IPointerEnterHandler, IPointerEx
         {
             Vector3 direction = touchStart - Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
-            // Moves by eight times the world-space drag offset from the press point, every frame
-            // the button is held.
+            // Moves by eight times the world-space drag offset since the last frame, then takes the
+            // pointer as the new start.
             transform.position -= direction * 8;
+            touchStart = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         }
         if (over == 1.0f)
         {
@@ -95,8 +96,7 @@ public class MapZoomController : MonoBehaviour, IPointerEnterHandler, IPointerEx
             view.enabled = true;
             scrol.SetActive(true);
         }
-        // z scale is set to 0, flattening the object.
-        transform.localScale = new Vector3(factor, factor, 0);
+        transform.localScale = new Vector3(factor, factor, 1);
 
 
     }

@@ -309,6 +309,7 @@ namespace UnityEngine
         public static RenderTexture active;
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { bitmap = new SKBitmap(width, height); }
         public bool Create() => true;
+        public void Release() => bitmap.Dispose();
 
         public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) =>
             new RenderTexture(width, height, depth, format);

@@ -95,6 +95,7 @@ namespace UnityEngine.Networking
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public bool isDone => sending != null && sending.IsCompleted;
         public void SetRequestHeader(string name, string value) => headers[name] = value;
+        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

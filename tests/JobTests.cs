@@ -52,11 +52,11 @@ public class JobTests
     [Fact]
     public void TextToImage()
     {
-        var screen = Run("prompt a red fox in snow\nSampleType 3\ninferenceSteps 20\nseedUI 1234\ngenerate\nwait\n");
+        var screen = Run("prompt a \"red\" fox in C:\\snow\nSampleType 3\ninferenceSteps 20\nseedUI 1234\ngenerate\nwait\n");
         Assert.Equal("1024x1024", Shown(screen, "result").Last());
         Assert.Equal("3", Shown(screen, "TextEtebar").Last());
         var sent = Servers.requests.Single();
-        Assert.Equal(("a red fox in snow", "1234", "ddim", "20"), (sent["data"], sent["seed"], sent["sampler"], sent["steps"]));
+        Assert.Equal(("a \"red\" fox in C:\\snow", "1234", "ddim", "20"), (sent["data"], sent["seed"], sent["sampler"], sent["steps"]));
 
         screen = Run("EngineType 0\nHdimX 0\nHdimY 5\ngenerate\nwait\n");
         Assert.Equal("512x256", Shown(screen, "result").Last());
@@ -72,7 +72,7 @@ public class JobTests
         Assert.Equal("64x48", Shown(screen, "MabnaImage").Last());
         var sent = Servers.requests.Single();
         using var init = SKBitmap.Decode(Convert.FromBase64String(sent["initImg"]));
-        Assert.Equal((384, 256, "0.3"), (init.Width, init.Height, sent["img2imgStrength"]));
+        Assert.Equal((384, 256, "0.3", "64x48"), (init.Width, init.Height, sent["img2imgStrength"], main.initImage.ToString()));
         Assert.Equal("384x256", Shown(screen, "result").Last());
     }
 
@@ -104,7 +104,7 @@ public class JobTests
     [Fact]
     public void GenerateErrors()
     {
-        var screen = Run("prompt\ngenerate\nwait\nbtCancelGenerate\nprompt a \"quoted\" fox\ngenerate\nwait\n");
+        var screen = Run("prompt\ngenerate\nwait\nbtCancelGenerate\nprompt a fox\ngenerate\nwait\n", "server=" + Url + "/nowhere");
         Assert.Contains("log: Log: Please enter a prompt\n", screen);
         Assert.Contains("modal_filter: opened\n", screen);
         Assert.Empty(Servers.requests);
@@ -198,10 +198,15 @@ public class JobTests
     public void ZoomAndPan()
     {
         var screen = Run("wheel 1\nenter\nwheel 1\ndrag 1 0\npinch -100\ndrag 1 0\nexit\npinch 50\n");
-        Assert.Equal(new[] { "(1, 1, 0)", "(2, 2, 0)", "(1, 1, 0)", "(1.5, 1.5, 0)" }, Shown(screen, "result scale"));
+        Assert.Equal(new[] { "(2, 2, 1)", "(1, 1, 1)", "(1.5, 1.5, 1)" }, Shown(screen, "result scale"));
         Assert.Equal(new[] { "(8, 0, 0)" }, Shown(screen, "result position"));
         foreach (var hidden in new[] { "panel1 active", "panel2 active", "panel3 active", "page enabled", "MainScrollbar active" })
             Assert.Equal(new[] { "False", "True", "False" }, Shown(screen, hidden));
+
+        Run("enter\nwheel 1\ndrag 1 0\n");
+        Input.mouseHeld = true;
+        PlayerLoop.Frame();
+        Assert.Equal(new Vector3(8, 0, 0), main.result.transform.position);
     }
 
     [Fact]
