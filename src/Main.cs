@@ -73,7 +73,7 @@ public class Main : MonoBehaviour
     public string creditPortal = "https://www.credit-portal.example";
     private float firstrun;
 
-    private Stream xstream;
+    private Stream matchImageStream;
 
     private int DimX = 512;
     private int DimY = 512;
@@ -350,16 +350,16 @@ public class Main : MonoBehaviour
 
         if (files != null && files.Count > 0 && files[0].HasData)
         {
-            xstream = files[0].OpenStream();
-            LoadSkybox(xstream);
+            matchImageStream = files[0].OpenStream();
+            LoadMatchImage(matchImageStream);
         }
     }
 
-    void LoadSkybox(Stream stream)
+    void LoadMatchImage(Stream stream)
     {
-        StartCoroutine(DoLoadSkybox(stream));
+        StartCoroutine(DoLoadMatchImage(stream));
     }
-    IEnumerator DoLoadSkybox(Stream stream)
+    IEnumerator DoLoadMatchImage(Stream stream)
     {
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
