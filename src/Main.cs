@@ -52,7 +52,7 @@ public class Main : MonoBehaviour
     public Texture defaultImage;
 	
 	string EngTYPE = "HIGH";
-	string Engx = "";
+	string engine = "";
 
     private bool action = false;
     public RawImage spinner;
@@ -242,13 +242,13 @@ public class Main : MonoBehaviour
             HdimY.UpdateUI();
             DimX = 1024;
             DimY = 1024;
-			Engx = "aiFyXL_0_9";
+			engine = "aiFyXL_0_9";
 		}
 		
 		        if(EngTYPE == "LOW"){
             if (DimX == 1024){DimX = 512;HdimX.index = 1;HdimX.UpdateUI();}
             if (DimY == 1024){DimY = 512;HdimY.index = 1;HdimY.UpdateUI();}
-			Engx = "aiFy_XL";
+			engine = "aiFy_XL";
 		}
 	
 
@@ -292,13 +292,13 @@ public class Main : MonoBehaviour
                 encJpg = DeCompress(t).EncodeToJPG();
                 base64encJpg = System.Convert.ToBase64String(encJpg);
 
-                StartCoroutine(Post(server + "/process","{\"engine\":\""+ Engx +"\""+ ",\"invoice\":\""+ ke + "\"" + ",\"data\":\"" + data + "\"" + ",\"neg\":\"" + neg + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + base64encJpg + "\"" + ",\"img2imgStrength\":\"" + $"{img2imgstrength}" + "\"" + ",\"mask\":\"" + mask + "\"}"));
+                StartCoroutine(Post(server + "/process","{\"engine\":\""+ engine +"\""+ ",\"invoice\":\""+ ke + "\"" + ",\"data\":\"" + data + "\"" + ",\"neg\":\"" + neg + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + base64encJpg + "\"" + ",\"img2imgStrength\":\"" + $"{img2imgstrength}" + "\"" + ",\"mask\":\"" + mask + "\"}"));
             }
             else {
              
 
 
-                StartCoroutine(Post(server + "/process", "{\"engine\":\"" + Engx + "\"" + ",\"invoice\":\"" + ke + "\"" + ",\"data\":\"" + data + "\"" + ",\"neg\":\"" + neg + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + "" + "\"" + ",\"img2imgStrength\":\"" + "" + "\"" + ",\"mask\":\"" + "\"}"));
+                StartCoroutine(Post(server + "/process", "{\"engine\":\"" + engine + "\"" + ",\"invoice\":\"" + ke + "\"" + ",\"data\":\"" + data + "\"" + ",\"neg\":\"" + neg + "\"" + ",\"width\":\"" + $"{DimX}" + "\"" + ",\"height\":\"" + $"{DimY}" + "\"" + ",\"steps\":\"" + $"{inferenceSteps.value}" + "\"" + ",\"cfgScale\":\"" + $"{cfgScale.value}" + "\"" + ",\"sampler\":\"" + sampler + "\"" + ",\"seed\":\"" + seed + "\"" + ",\"initImg\":\"" + "" + "\"" + ",\"img2imgStrength\":\"" + "" + "\"" + ",\"mask\":\"" + "\"}"));
             }
             StartCoroutine(Timer());
         }
@@ -600,17 +600,17 @@ public class Main : MonoBehaviour
 
                 StartCoroutine(redcount());
 
-                int widthh = DimX;
-                int heightr = DimY;
+                int width = DimX;
+                int height = DimY;
 
-                if (widthh == 1024) widthh = 512;
-                if (heightr == 1024) heightr = 512;
-
-
+                if (width == 1024) width = 512;
+                if (height == 1024) height = 512;
 
 
 
-                result.GetComponent<RectTransform>().sizeDelta = new Vector2(widthh /1.13f, heightr /1.13f);
+
+
+                result.GetComponent<RectTransform>().sizeDelta = new Vector2(width /1.13f, height /1.13f);
 
             }
         }
@@ -622,11 +622,11 @@ public class Main : MonoBehaviour
     IEnumerator Timer()
     {
         generate.interactable = false;
-        var temp = action;
+        var actionAtStart = action;
      
 
      
-            while (temp == action)
+            while (actionAtStart == action)
             {
                    spinner.enabled = true;
                 ProgressBarLoad.gameObject.SetActive(true);
