@@ -556,8 +556,8 @@ public class Main : MonoBehaviour
 
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(bodyJsonString);
 
-        request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-        request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+        request.uploadHandler = new UploadHandlerRaw(bodyRaw);
+        request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
 
 
